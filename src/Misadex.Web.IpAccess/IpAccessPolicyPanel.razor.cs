@@ -139,7 +139,7 @@ public sealed partial class IpAccessPolicyPanel
                 read = read with { You = reread.You };
             }
 
-            Toasts.Show(ToastKind.Positive, Text["Policy.Saved"]);
+            Toasts.Show(ToastKind.Success, Text["Policy.Saved"]);
         }
         finally
         {

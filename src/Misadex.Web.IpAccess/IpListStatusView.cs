@@ -103,7 +103,7 @@ public sealed class IpListStatusView : ComponentBase {
                 panel.AddComponentParameter(9, nameof(RowList<IpListState>.Items), lists);
                 panel.AddComponentParameter(10, nameof(RowList<IpListState>.Caption), Text["Lists.Caption"].Value);
                 panel.AddComponentParameter(11, nameof(RowList<IpListState>.Expandable), false);
-                panel.AddAttribute(12, nameof(RowList<IpListState>.ChildContent), (RenderFragment)(columns => {
+                panel.AddAttribute(12, nameof(RowList<IpListState>.Columns), (RenderFragment)(columns => {
                     columns.OpenComponent<LeadColumn<IpListState>>(13);
                     columns.AddComponentParameter(14, nameof(LeadColumn<IpListState>.Heading), Text["Lists.List"].Value);
                     columns.AddComponentParameter(15, nameof(LeadColumn<IpListState>.Title), (Func<IpListState, string>)NameOf);

@@ -1,0 +1,13 @@
+// Stand-in for Misadex's UI kit: its service registration.
+using Misadex.Web.Components.Dialogues;
+using Misadex.Web.Components.Messages;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Misadex.Web.Components;
+
+public static class MisadexComponents
+{
+    /// <summary>Registers the kit's services; the host page holds a ToastHost and a DialogueHost.</summary>
+    public static IServiceCollection AddMisadexComponents(this IServiceCollection services)
+        => services.AddScoped<ToastService>().AddScoped<DialogueService>();
+}
