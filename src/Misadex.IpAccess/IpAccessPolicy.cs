@@ -11,7 +11,6 @@ public sealed class IpAccessPolicy
     public DateTime? ChangedAt { get; set; }
 }
 
-/// <summary>An address or CIDR pattern with what it is for.</summary>
 public sealed record IpEntry
 {
     public string Ip { get; set; } = "";
@@ -44,7 +43,6 @@ public sealed class PersonAddresses
     };
 }
 
-/// <summary>A request that was turned away.</summary>
 public sealed record BlockedRequest(DateTime At, string Ip, string Verdict, string Country, string Path, string User);
 
 /// <summary>The iCloud Private Relay requests of one day (yyyy-MM-dd, UTC).</summary>

@@ -1,11 +1,3 @@
-using Misadex.Application.IpAccess.CheckIpListsNow;
-using Misadex.Application.IpAccess.ListPersonAddresses;
-using Misadex.Application.IpAccess.ReadAccessLog;
-using Misadex.Application.IpAccess.ReadIpAccessPolicy;
-using Misadex.Application.IpAccess.ReadIpLists;
-using Misadex.Application.IpAccess.RemovePersonAddresses;
-using Misadex.Application.IpAccess.SaveIpAccessPolicy;
-using Misadex.Application.IpAccess.SavePersonAddresses;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -14,8 +6,9 @@ namespace Misadex.IpAccess;
 
 public static class IpAccessServices
 {
-    /// <summary>Registers the guard: its options from the section <c>IpAccess</c>, its store, its use cases and
-    /// the daily list check. The host adds <see cref="IpAccessGuard"/> as middleware.</summary>
+    /// <summary>Registers the guard: its options from the section <c>IpAccess</c>, its store, its use cases
+    /// (the classes of Misadex.Application.IpAccess with an ExecuteAsync) and the daily list check.
+    /// The host adds <see cref="IpAccessGuard"/> as middleware.</summary>
     public static IServiceCollection AddMisadexIpAccess(this IServiceCollection services, IConfiguration configuration)
     {
         services.Configure<IpAccessOptions>(configuration.GetSection("IpAccess"));
@@ -25,14 +18,11 @@ public static class IpAccessServices
         services.AddSingleton<IpAccessStore>();
         services.AddSingleton<IpListChecks>();
         services.AddHostedService(provider => provider.GetRequiredService<IpListChecks>());
-        return services
-            .AddScoped<ReadIpAccessPolicy>()
-            .AddScoped<SaveIpAccessPolicy>()
-            .AddScoped<ListPersonAddresses>()
-            .AddScoped<SavePersonAddresses>()
-            .AddScoped<RemovePersonAddresses>()
-            .AddScoped<ReadAccessLog>()
-            .AddScoped<ReadIpLists>()
-            .AddScoped<CheckIpListsNow>();
+        foreach (Type useCase in typeof(IpAccessServices).Assembly.GetExportedTypes()
+            .Where(type => type.Namespace!.StartsWith("Misadex.Application.IpAccess.") && type.GetMethod("ExecuteAsync") is not null))
+        {
+            services.AddScoped(useCase);
+        }
+        return services;
     }
 }

@@ -55,7 +55,6 @@ public sealed class IpAccessStore
         return removed;
     }
 
-    /// <summary>The newest turned-away requests first.</summary>
     public IReadOnlyList<BlockedRequest> Blocked(int limit) => Read(() => Enumerable.Reverse(state.Blocked).Take(limit).ToList());
 
     /// <summary>The days since the one given (yyyy-MM-dd), the newest first.</summary>
@@ -94,21 +93,18 @@ public sealed class IpAccessStore
         return state.Lists.OrderBy(list => list.Kind).ToList();
     });
 
-    /// <summary>Keeps a new file of a list, with its ranges.</summary>
     public void Keep(IpListKind kind, byte[] file, IpRanges ranges) => Change(() =>
     {
         File.WriteAllBytes(ListFile(kind), file);
         lists[kind] = ranges;
     });
 
-    /// <summary>Writes the states after a check changed them.</summary>
     public void Checked() => Change(() => { });
 
     /// <summary>The list's value for the address (the country code for the country list); null when it is not on it,
     /// or the list is not loaded.</summary>
     public string? Find(IpListKind kind, IPAddress address) => Read(() => lists.GetValueOrDefault(kind)?.Find(address));
 
-    /// <summary>The verdict for an address on a path, for a signed-in user or none, under the policy given.</summary>
     public Verdict VerdictOf(IpAccessPolicy policy, IPAddress? address, string path, string? user)
     {
         if (address is null)
@@ -159,7 +155,6 @@ public sealed class IpAccessStore
         }
     }
 
-    /// <summary>Makes a change and writes the state file.</summary>
     private void Change(Action change) => Read(() =>
     {
         change();

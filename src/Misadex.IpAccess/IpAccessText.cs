@@ -18,7 +18,6 @@ public static class IpAccessText
         _ => $"{applicationName} turned the request away.",
     };
 
-    /// <summary>Why a change would turn the person making it away.</summary>
     public static string OwnAccess(Verdict verdict, IPAddress? address, string applicationName) => address is null
         ? $"Your address is not known, so this change cannot be checked against it: {Describe(verdict, applicationName)}"
         : $"This change would lock you out from {address}: {Describe(verdict, applicationName)}";

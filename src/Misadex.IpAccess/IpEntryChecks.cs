@@ -34,7 +34,6 @@ internal static class IpAccessErrors
         }
     }
 
-    /// <summary>Stamps the entries that are new with who made them and when.</summary>
     public static void Stamp(IEnumerable<IpEntry> entries, string? user, DateTime now)
     {
         foreach (IpEntry entry in entries.Where(entry => entry.Created is null))

@@ -14,7 +14,6 @@ public sealed class IpListState
 
     public IpListKind Kind { get; set; }
 
-    /// <summary>The edition: the date of the file's Last-Modified.</summary>
     public string Version { get; set; } = "";
 
     /// <summary>The Last-Modified of the file kept, sent back as If-Modified-Since.</summary>
@@ -36,10 +35,8 @@ public sealed class IpRanges
 
     private IpRanges(List<(UInt128 First, UInt128 Last, string Value)> parsed) => ranges = [.. parsed.OrderBy(range => range.First)];
 
-    /// <summary>How many ranges the file held.</summary>
     public int Count => ranges.Length;
 
-    /// <summary>The value of the range that holds the address; null when none does.</summary>
     public string? Find(IPAddress address)
     {
         UInt128 number = IpPatterns.ToNumber(address);

@@ -13,10 +13,8 @@ public sealed class IpPatternProblem(IpPatternProblemKind kind, string address, 
     public IpPatternProblemKind Kind { get; } = kind;
     public string Address { get; } = address;
 
-    /// <summary>The network, when host bits were set.</summary>
     public string? Suggestion { get; } = suggestion;
 
-    /// <summary>The longest prefix the address family allows.</summary>
     public int? MaxPrefix { get; } = maxPrefix;
 }
 
@@ -69,7 +67,6 @@ public static class IpPatterns
         return (first, first | hosts);
     }
 
-    /// <summary>Whether any entry's pattern covers the address.</summary>
     public static bool Covers(IEnumerable<IpEntry> entries, IPAddress address)
     {
         UInt128 number = ToNumber(address);

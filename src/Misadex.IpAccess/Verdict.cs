@@ -1,6 +1,5 @@
 namespace Misadex.IpAccess;
 
-/// <summary>What the guard decides for a request.</summary>
 public enum Verdict
 {
     Allowed,

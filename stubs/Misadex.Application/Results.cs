@@ -11,7 +11,6 @@ public class Result(IReadOnlyList<ResultError> errors)
 
     public bool IsSuccess => Errors.Count == 0;
 
-    /// <summary>The first failure, if any.</summary>
     public ResultError? Error => IsSuccess ? null : Errors[0];
 
     public static Result Success() => new([]);

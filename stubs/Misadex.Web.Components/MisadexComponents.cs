@@ -7,7 +7,6 @@ namespace Misadex.Web.Components;
 
 public static class MisadexComponents
 {
-    /// <summary>Registers the kit's services; the host page holds a ToastHost and a DialogueHost.</summary>
     public static IServiceCollection AddMisadexComponents(this IServiceCollection services)
         => services.AddScoped<ToastService>().AddScoped<DialogueService>();
 }

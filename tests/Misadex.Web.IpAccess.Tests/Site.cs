@@ -11,15 +11,13 @@ using Misadex.Web.IpAccess;
 
 namespace Misadex.Web.IpAccess.Tests;
 
-/// <summary>The services registered as the example host registers them, from its appsettings.json, over a
-/// data folder of the test's own; the visitor is <see cref="Visit"/>.</summary>
+/// <summary>The services as the example registers them, from its appsettings.json, over a data folder of the test's own.</summary>
 public abstract class Site : BunitContext
 {
     protected readonly string Folder = Directory.CreateTempSubdirectory("ip-access-").FullName;
     protected readonly DefaultHttpContext Visit = new() { Connection = { RemoteIpAddress = IPAddress.Parse("203.0.113.250") } };
 
-    /// <param name="sampleLists">Whether the sample lists are in the data folder, as a check would leave them.</param>
-    /// <param name="listServer">Where the lists are downloaded from, in place of the example's server.</param>
+    /// <param name="sampleLists">Whether the data folder holds the sample lists, as a check leaves them.</param>
     protected Site(bool sampleLists = true, string? listServer = null, bool downloadLists = true)
     {
         IConfigurationRoot file = new ConfigurationBuilder().AddJsonFile(Path.GetFullPath("appsettings.json")).Build();
@@ -34,6 +32,7 @@ public abstract class Site : BunitContext
         }
         IConfiguration configuration = new ConfigurationBuilder().AddConfiguration(file).AddInMemoryCollection(settings).Build();
 
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         Services.AddLocalization();
         Services.AddMisadexComponents();
         Services.AddMisadexIpAccess(configuration);

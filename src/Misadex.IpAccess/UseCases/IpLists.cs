@@ -6,7 +6,6 @@ namespace Misadex.Application.IpAccess.ReadIpLists
 {
     public sealed record ReadIpListsOutput(IReadOnlyList<IpListState> Lists, bool DownloadsLists);
 
-    /// <summary>The state of the four lists, and whether they are downloaded.</summary>
     public sealed class ReadIpLists(IpAccessStore store, IOptions<IpAccessOptions> options)
     {
         public Task<Result<ReadIpListsOutput>> ExecuteAsync(CancellationToken cancellationToken = default)
@@ -18,7 +17,6 @@ namespace Misadex.Application.IpAccess.CheckIpListsNow
 {
     public sealed record CheckIpListsNowOutput(IReadOnlyList<IpListState> Lists);
 
-    /// <summary>Looks for a new file of each list now, and loads it.</summary>
     public sealed class CheckIpListsNow(IpAccessStore store, IpListChecks checks, IOptions<IpAccessOptions> options)
     {
         public async Task<Result<CheckIpListsNowOutput>> ExecuteAsync(CancellationToken cancellationToken = default)

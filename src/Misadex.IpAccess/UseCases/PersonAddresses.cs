@@ -7,7 +7,6 @@ namespace Misadex.Application.IpAccess.ListPersonAddresses
 {
     public sealed record ListPersonAddressesOutput(IReadOnlyList<PersonAddresses> People);
 
-    /// <summary>The people given client addresses.</summary>
     public sealed class ListPersonAddresses(IpAccessStore store)
     {
         public Task<Result<ListPersonAddressesOutput>> ExecuteAsync(CancellationToken cancellationToken = default)
@@ -66,7 +65,6 @@ namespace Misadex.Application.IpAccess.RemovePersonAddresses
 {
     public sealed record RemovePersonAddressesInput(string Person, string Path);
 
-    /// <summary>Drops a person's addresses for a part of the site.</summary>
     public sealed class RemovePersonAddresses(IpAccessStore store)
     {
         public Task<Result> ExecuteAsync(RemovePersonAddressesInput input, CancellationToken cancellationToken = default)

@@ -5,4 +5,4 @@ public enum ButtonKind { Secondary, Ghost, Link }
 
 public enum MarkerShape { Rectangle, Square, Triangle }
 
-public enum MarkerTone { Neutral, Positive, Negative, Warning }
+public enum MarkerTone { Positive, Negative, Warning }

@@ -27,7 +27,6 @@ public sealed class DialogueService
         return new DialogueResult<TResult>(saved, saved ? (TResult?)value : default);
     }
 
-    /// <summary>Closes the dialogue as saved, with its value.</summary>
     public void Save(object? value) => Close(true, value);
 
     public void Cancel() => Close(false, null);

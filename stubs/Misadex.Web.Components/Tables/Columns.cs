@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components;
 
 namespace Misadex.Web.Components.Tables;
 
-public enum PhoneLayout { Table, Cards }
+public enum PhoneLayout { Cards }
 
 /// <summary>A column; it adds itself to the RowList around it and renders nothing of its own.</summary>
 public abstract class Column<TItem> : ComponentBase
@@ -12,7 +12,6 @@ public abstract class Column<TItem> : ComponentBase
 
     [Parameter] public string? Heading { get; set; }
 
-    /// <summary>Whether the search box looks in this column.</summary>
     [Parameter] public bool Filtered { get; set; } = true;
 
     // Layout-only options of the kit, accepted and not used here.
@@ -23,7 +22,6 @@ public abstract class Column<TItem> : ComponentBase
 
     internal abstract RenderFragment Cell(TItem item);
 
-    /// <summary>The text the search box looks in; null for none.</summary>
     internal abstract string? TextOf(TItem item);
 }
 
@@ -57,7 +55,7 @@ public sealed class TextColumn<TItem> : Column<TItem>
     internal override string? TextOf(TItem item) => Value(item);
 }
 
-public sealed class TemplateColumn<TItem> : Column<TItem>
+public class TemplateColumn<TItem> : Column<TItem>
 {
     [Parameter] public RenderFragment<TItem>? ChildContent { get; set; }
     [Parameter] public Func<TItem, string?>? FilterText { get; set; }
@@ -67,11 +65,5 @@ public sealed class TemplateColumn<TItem> : Column<TItem>
     internal override string? TextOf(TItem item) => FilterText?.Invoke(item);
 }
 
-public sealed class ActionsColumn<TItem> : Column<TItem>
-{
-    [Parameter] public RenderFragment<TItem>? ChildContent { get; set; }
-
-    internal override RenderFragment Cell(TItem item) => builder => builder.AddContent(0, ChildContent, item);
-
-    internal override string? TextOf(TItem item) => null;
-}
+/// <summary>The row's buttons; never searched.</summary>
+public sealed class ActionsColumn<TItem> : TemplateColumn<TItem>;
