@@ -33,7 +33,18 @@ public sealed class IpRanges
 {
     private readonly (UInt128 First, UInt128 Last, string Value)[] ranges;
 
-    private IpRanges(List<(UInt128 First, UInt128 Last, string Value)> parsed) => ranges = [.. parsed.OrderBy(range => range.First)];
+    /// <summary>The highest last address up to each range; a wide range may hold later ones.</summary>
+    private readonly UInt128[] reach;
+
+    private IpRanges(List<(UInt128 First, UInt128 Last, string Value)> parsed)
+    {
+        ranges = [.. parsed.OrderBy(range => range.First)];
+        reach = new UInt128[ranges.Length];
+        for (int index = 0; index < ranges.Length; index++)
+        {
+            reach[index] = UInt128.Max(ranges[index].Last, index > 0 ? reach[index - 1] : UInt128.Zero);
+        }
+    }
 
     public int Count => ranges.Length;
 
@@ -55,6 +66,13 @@ public sealed class IpRanges
             else
             {
                 return ranges[middle].Value;
+            }
+        }
+        for (int index = high; index >= 0 && reach[index] >= number; index--)
+        {
+            if (ranges[index].Last >= number)
+            {
+                return ranges[index].Value;
             }
         }
         return null;

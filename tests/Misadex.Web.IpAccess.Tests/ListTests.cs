@@ -36,6 +36,7 @@ public sealed class ListTests() : Site(sampleLists: false, listServer: Lists.Url
         IpAccessStore restarted = new(Options.Create(new IpAccessOptions { DataFolder = Folder }));
         Assert.Equal([4L, 1, 1, 2], restarted.Lists().Select(list => list.Count));
         Assert.Equal("GB", restarted.Find(IpListKind.Country, IPAddress.Parse("192.0.2.1")));
+        Assert.Equal("", IpRanges.Parse(IpListKind.DataCentre, "198.51.100.0/24\n198.51.100.0/26\n198.51.100.64/26"u8.ToArray()).Find(IPAddress.Parse("198.51.100.200")));
     }
 }
 
