@@ -20,7 +20,7 @@ public sealed partial class IpAccessPolicyPanel
 
     /// <summary>Needs <see cref="Title"/> — otherwise there is nothing for it to sit beside.</summary>
     [Parameter]
-    public Misadex.Web.Components.Icons.Glyph? Glyph { get; set; }
+    public Glyph? Glyph { get; set; }
 
     [Parameter]
     public int Level { get; set; } = 2;
@@ -111,7 +111,7 @@ public sealed partial class IpAccessPolicyPanel
             .OrderBy(path => path.Key, StringComparer.OrdinalIgnoreCase)
             .Select(path => path.Key + ":" + IpEntries.Signature(path.Value)));
 
-        return string.Join((char)29, parts);
+        return string.Join('\u001d', parts);
     }
 
     private async Task SaveAsync()
