@@ -109,7 +109,6 @@ public sealed class IpListStatusView : ComponentBase {
                     columns.AddComponentParameter(15, nameof(LeadColumn<IpListState>.Title), (Func<IpListState, string>)NameOf);
                     columns.AddComponentParameter(16, nameof(LeadColumn<IpListState>.Supporting), (Func<IpListState, string>)SourceOf);
                     columns.CloseComponent();
-                    columns.AddMarkupContent(17, "\n                ");
                     columns.OpenComponent<TemplateColumn<IpListState>>(18);
                     columns.AddComponentParameter(19, nameof(TemplateColumn<IpListState>.Heading), Text["Flag"].Value);
                     columns.AddAttribute(20, nameof(TemplateColumn<IpListState>.ChildContent), (RenderFragment<IpListState>)(context => flags => {
@@ -117,7 +116,7 @@ public sealed class IpListStatusView : ComponentBase {
                             flags.OpenComponent<Marker>(21);
                             flags.AddComponentParameter(22, nameof(Marker.Shape), MarkerShape.Triangle);
                             flags.AddComponentParameter(23, nameof(Marker.Tone), MarkerTone.Warning);
-                            flags.AddComponentParameter(24, nameof(Marker.Glyph), (Glyph?)IpAccessGlyphs.NotInUse);
+                            flags.AddComponentParameter(24, nameof(Marker.Glyph), IpAccessGlyphs.NotInUse);
                             flags.AddAttribute(25, nameof(Marker.ChildContent), (RenderFragment)(marker => {
                                 marker.AddContent(26, Text["Lists.NotInUse"].Value);
                             }));
@@ -127,7 +126,7 @@ public sealed class IpListStatusView : ComponentBase {
                             flags.OpenComponent<Marker>(27);
                             flags.AddComponentParameter(28, nameof(Marker.Shape), MarkerShape.Triangle);
                             flags.AddComponentParameter(29, nameof(Marker.Tone), MarkerTone.Warning);
-                            flags.AddComponentParameter(30, nameof(Marker.Glyph), (Glyph?)IpAccessGlyphs.Old);
+                            flags.AddComponentParameter(30, nameof(Marker.Glyph), IpAccessGlyphs.Old);
                             flags.AddAttribute(31, nameof(Marker.ChildContent), (RenderFragment)(marker => {
                                 marker.AddContent(32, Text["Lists.Old", (int)IpListState.OldAfter.TotalDays].Value);
                             }));
@@ -143,27 +142,22 @@ public sealed class IpListStatusView : ComponentBase {
                         }
                     }));
                     columns.CloseComponent();
-                    columns.AddMarkupContent(36, "\n                ");
                     columns.OpenComponent<TextColumn<IpListState>>(37);
                     columns.AddComponentParameter(38, nameof(TextColumn<IpListState>.Heading), Text["Lists.Edition"].Value);
                     columns.AddComponentParameter(39, nameof(TextColumn<IpListState>.Value), (Func<IpListState, string>)(list => list.Version.Length > 0 ? list.Version : "–"));
                     columns.CloseComponent();
-                    columns.AddMarkupContent(40, "\n                ");
                     columns.OpenComponent<TextColumn<IpListState>>(41);
                     columns.AddComponentParameter(42, nameof(TextColumn<IpListState>.Heading), Text["Lists.Ranges"].Value);
                     columns.AddComponentParameter(43, nameof(TextColumn<IpListState>.Value), (Func<IpListState, string>)(list => IpAccessDisplay.Count(list.Count)));
                     columns.CloseComponent();
-                    columns.AddMarkupContent(44, "\n                ");
                     columns.OpenComponent<TextColumn<IpListState>>(45);
                     columns.AddComponentParameter(46, nameof(TextColumn<IpListState>.Heading), Text["Lists.Downloaded"].Value);
                     columns.AddComponentParameter(47, nameof(TextColumn<IpListState>.Value), (Func<IpListState, string>)(list => IpAccessDisplay.Time(list.DownloadedAt, Options.Value)));
                     columns.CloseComponent();
-                    columns.AddMarkupContent(48, "\n                ");
                     columns.OpenComponent<TextColumn<IpListState>>(49);
                     columns.AddComponentParameter(50, nameof(TextColumn<IpListState>.Heading), Text["Lists.Checked"].Value);
                     columns.AddComponentParameter(51, nameof(TextColumn<IpListState>.Value), (Func<IpListState, string>)(list => IpAccessDisplay.Time(list.CheckedAt, Options.Value)));
                     columns.CloseComponent();
-                    columns.AddMarkupContent(52, "\n                ");
                     columns.OpenComponent<TextColumn<IpListState>>(53);
                     columns.AddComponentParameter(54, nameof(TextColumn<IpListState>.Heading), Text["Lists.LastError"].Value);
                     columns.AddComponentParameter(55, nameof(TextColumn<IpListState>.Value), (Func<IpListState, string>)(list => list.LastError.Length > 0 ? list.LastError : "–"));
@@ -179,7 +173,6 @@ public sealed class IpListStatusView : ComponentBase {
                     empty.CloseElement();
                 }));
                 panel.CloseComponent();
-                panel.AddMarkupContent(62, "\n        ");
                 panel.OpenComponent<DbIpCredit>(63);
                 panel.CloseComponent();
             }));
@@ -189,8 +182,8 @@ public sealed class IpListStatusView : ComponentBase {
 
     private RenderFragment Footer => footer => {
         footer.OpenComponent<Button>(64);
-        footer.AddComponentParameter(65, nameof(Button.Kind), (ButtonKind?)ButtonKind.Secondary);
-        footer.AddComponentParameter(66, nameof(Button.Glyph), (Glyph?)IpAccessGlyphs.CheckNow);
+        footer.AddComponentParameter(65, nameof(Button.Kind), ButtonKind.Secondary);
+        footer.AddComponentParameter(66, nameof(Button.Glyph), IpAccessGlyphs.CheckNow);
         footer.AddComponentParameter(67, "type", "button");
         footer.AddComponentParameter(68, nameof(Button.Disabled), checking || !downloadsLists);
         footer.AddComponentParameter(69, nameof(Button.DisabledReason), downloadsLists ? null : Text["Lists.NotDownloaded"].Value);
