@@ -195,13 +195,13 @@ internal sealed class IpAccessFailureWords(IStringLocalizer<IpAccessScreenText> 
         return IpAccessText.OwnAccess(verdict, ip, options.Value.ApplicationName);
     }
 
-    private string OutOfRange(ResultError error)
+    private string? OutOfRange(ResultError error)
     {
         if (Value<int>(error, "value") is not int value
             || Value<int>(error, "min") is not int minimum
             || Value<int>(error, "max") is not int maximum)
         {
-            return null!;
+            return null;
         }
         return text["Failure.OutOfRange", value, minimum, maximum];
     }
